@@ -1,0 +1,56 @@
+using System;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using System.Threading;
+
+namespace com.bratanix
+{
+    public sealed class SingleGlobalInstance : IDisposable
+    {
+        private static readonly object sync = new object();
+
+        private Mutex _mutex;
+        private void InitMutex(string name)
+        {
+            string mutexId = "Global\\" + name;
+            MutexAccessRule allowEveryoneRule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
+            MutexSecurity securitySettings = new MutexSecurity();
+            securitySettings.AddAccessRule(allowEveryoneRule);
+            lock (sync)
+            {
+                _mutex = new Mutex(false, mutexId);
+                _mutex.SetAccessControl(securitySettings);
+            }
+        }
+
+        private readonly bool _hasHandle = false;
+
+        public SingleGlobalInstance(string name, int timeOut = -1)
+        {
+            InitMutex(name);
+
+            try
+            {
+                _hasHandle = _mutex.WaitOne(timeOut < 0 ? Timeout.Infinite : timeOut, false);
+                if (_hasHandle == false)
+                    throw new TimeoutException("Timeout waiting for exclusive access on SingleInstance");
+            }
+            catch (AbandonedMutexException)
+            {
+                _hasHandle = true;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_mutex != null)
+            {
+                if (_hasHandle)
+                    _mutex.ReleaseMutex();
+                _mutex.Close();
+                _mutex = null;
+            }
+        }
+
+    }
+}
