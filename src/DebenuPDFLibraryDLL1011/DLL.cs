@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Security;
 using System.Windows.Forms;
 
@@ -5,6 +6,8 @@ namespace DebenuPDFLibraryDLL1011
 {
     internal partial class DLL
     {
+        private List<int> shutDownList;
+
         public void RegisterForShutdown(int instanceID)
         {
             shutDownList.Add(instanceID);

@@ -6,8 +6,8 @@ namespace com.bratanix
     {
         public static void FullClose(this Socket s)
         {
-            s.Disconnect(false);
             s.Shutdown(SocketShutdown.Both);
+            s.Disconnect(false);
             s.Close();
         }
     }

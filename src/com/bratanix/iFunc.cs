@@ -1,0 +1,7 @@
+namespace com.bratanix
+{
+    public static class iFunc
+    {
+        public static bool IsNullOrWhiteSpace(string s) => string.IsNullOrWhiteSpace(s);
+    }
+}
