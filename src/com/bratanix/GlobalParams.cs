@@ -609,7 +609,7 @@ namespace com.bratanix
 			SaveValueXml("AutoFeedPaper", AutoFeedPaper);
 			SaveValueXml("KeepOutput", KeepOutput);
 			SaveValueXml("AltLoad", AltLoad);
-			SaveValueXml("Inverted", Inverted);
+			SaveValueXml("Inverted", (int)Inverted);
             
 			//XML input data
 			SaveValueXml("XMLFolder", XMLFolder);
