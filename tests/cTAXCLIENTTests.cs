@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using com.bratanix;
 using Xunit;
 
@@ -22,6 +24,27 @@ namespace CalteRel.Tests
             client.StrId = "unknown";
             Assert.Equal(1, client.GetSign(string.Empty));
             Assert.Empty(client.outBufBytes);
+        }
+
+        [Fact]
+        public void AReplyThatStopsAfterAZeroStatusIsAnError()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var client = new cTAXCLIENT { CompleteHost = "127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, TimeOut = 500 };
+                var reply = listener.AcceptSocketAsync();
+                var answered = reply.ContinueWith(t => t.Result.Send(new byte[4]));
+
+                Assert.Equal(-9, client.GetSign("data"));
+                answered.Wait();
+                reply.Result.Close();
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]

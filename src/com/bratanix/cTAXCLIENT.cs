@@ -188,7 +188,7 @@ namespace com.bratanix
             catch (Exception e)
             {
                 this.outBufStr = e.Message;
-                return ret;
+                return ret != 0 ? ret : -9;
             }
             if (theLen > 0)
             {
