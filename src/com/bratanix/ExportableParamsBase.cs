@@ -66,12 +66,11 @@ namespace com.bratanix
 
         #region Registry
 
-        private RegistryKey OpenKey()
-            => (UsesLocalMachine ? Registry.LocalMachine : Registry.CurrentUser).CreateSubKey(RegistryString);
+        private RegistryKey Root => UsesLocalMachine ? Registry.LocalMachine : Registry.CurrentUser;
 
         protected void SaveValue(string name, object o)
         {
-            using (RegistryKey key = OpenKey())
+            using (RegistryKey key = Root.CreateSubKey(RegistryString))
             {
                 if (o == null)
                     key.DeleteValue(name, false);
@@ -82,8 +81,9 @@ namespace com.bratanix
 
         protected string LoadString(string name, string def)
         {
-            using (RegistryKey key = OpenKey())
-                return key.GetValue(name)?.ToString() ?? def;
+            //μόνο για ανάγνωση: χωρίς δικαιώματα εγγραφής στο HKEY_LOCAL_MACHINE
+            using (RegistryKey key = Root.OpenSubKey(RegistryString))
+                return key?.GetValue(name)?.ToString() ?? def;
         }
 
         protected int LoadInt(string name, int def) => ToInt(LoadString(name, null), def);
