@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Ports;
+using System.Xml.Linq;
 using com.bratanix;
 using Microsoft.Win32;
 using Xunit;
@@ -40,7 +41,7 @@ namespace CalteRel.Tests
         }
 
         [Fact]
-        public void ExportThenImportGivesBackEveryValue()
+        public void ExportThenImportGivesBackEveryValueAndTheDefaultForAMissingOne()
         {
             GlobalParams exported = Changed(key);
             string file = Path.Combine(folder, "params.xml");
@@ -51,6 +52,38 @@ namespace CalteRel.Tests
 
             Assert.Equal(GlobalParams.InvertedEnum.Normal, imported.Inverted);
             Assert.Equal(Exported(exported), Exported(imported));
+
+            // τιμή που λείπει: η εξ ορισμού
+            XDocument xml = XDocument.Load(file);
+            xml.Root.Element("StringId").Remove();
+            xml.Save(file);
+            Assert.True(imported.Import(file));
+            Assert.Equal("ALPHA", imported.StringId);
+        }
+
+        [Fact]
+        public void TheStationIdIsKeptWhenTheIdFileIsBusyOrWasNeverLoaded()
+        {
+            // station id 12345, τελευταίο αίτημα 7
+            string idFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "INCA Hellas\\TaxSpooler", "ID.dat");
+            Directory.CreateDirectory(Path.GetDirectoryName(idFile));
+            byte[] machine = File.Exists(idFile) ? File.ReadAllBytes(idFile) : null;
+            File.WriteAllBytes(idFile, new byte[] { 0x39, 0x30, 0, 0, 7, 0, 0, 0 });
+            try
+            {
+                using (File.Open(idFile, FileMode.Open, FileAccess.Read, FileShare.None))
+                    new GlobalParams(key).Load();
+                new GlobalParams(key).Save();
+
+                var reloaded = new GlobalParams(key);
+                reloaded.Load();
+                Assert.Equal(12345, reloaded.StationId);
+            }
+            finally
+            {
+                if (machine != null)
+                    File.WriteAllBytes(idFile, machine);
+            }
         }
 
         [Fact]

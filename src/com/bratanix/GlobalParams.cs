@@ -832,6 +832,7 @@ namespace com.bratanix
 			FileStream fs = null;
 			byte[] buffer = new byte[LOCK_SIZE];
 			bool locked = false;
+			bool failed = false;
 			int cnt = 0;
 			//οριστικοποίηση διαδρομής αρχείου
 			string file = GetIdFile();
@@ -864,7 +865,10 @@ namespace com.bratanix
 						RequestId = BitConverter.ToInt32(buffer, 4) + 1;
 					}
 				}
-			} catch { }
+			} catch (Exception ex) {
+				failed = true;
+				Log.WriteEntry($"LoadIDs(): {ex.Message}");
+			}
 			finally {
 				//κλείσιμο στοιχείων
 				if (fs != null) {
@@ -875,8 +879,8 @@ namespace com.bratanix
 				}
 			}
 
-			//αν έχει μηδενική αξία αυτό, το επαναπροσδιορίζω μέσω Random
-			if (StationId == 0) {
+			//αν έχει μηδενική αξία αυτό, το επαναπροσδιορίζω μέσω Random, εκτός αν το αρχείο δεν διαβάστηκε
+			if (StationId == 0 && !failed) {
 				StationId = new Random(Process.GetCurrentProcess().Id).Next();
 				RequestId = 1;
 			}
@@ -906,6 +910,9 @@ namespace com.bratanix
 			FileStream fs = null;
 			bool locked = false;
 			int cnt = 0;
+			//χωρίς station id (δεν διαβάστηκε) δεν σβήνεται το αποθηκευμένο
+			if (StationId == 0)
+				return;
 			try {
 				fs = File.Create(path);
 				do {

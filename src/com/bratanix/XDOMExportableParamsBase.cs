@@ -71,7 +71,7 @@ namespace com.bratanix
            string result = null;
            StringBuilder sb = new StringBuilder();
 
-           foreach (XNode n in xxx.Last().Nodes())
+           foreach (XNode n in xxx.LastOrDefault()?.Nodes() ?? Enumerable.Empty<XNode>())
            {
                if (n.NodeType == System.Xml.XmlNodeType.Text)
                    sb.Append(((XText)n).Value);
