@@ -61,7 +61,7 @@ namespace com.bratanix
 
             int ret = -9;
             int theLen = 0;
-            ArrayList amAl = new ArrayList();
+            ArrayList answer = new ArrayList();
 
             this.outBufStr = "";
             this.outBufBytes = new byte[0];
@@ -115,11 +115,11 @@ namespace com.bratanix
                             s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, this.TimeOut);
                         }
                         KeyValuePair<byte[], int>[] ar = new KeyValuePair<byte[], int>[] {
-                            new KeyValuePair<byte[], int>(m(Command), 0),
-                            new KeyValuePair<byte[], int>(m(srcBytes.Length), 4),
+                            new KeyValuePair<byte[], int>(ToNetworkOrder(Command), 0),
+                            new KeyValuePair<byte[], int>(ToNetworkOrder(srcBytes.Length), 4),
                             new KeyValuePair<byte[], int>(GRK.GetBytes(StrId), 8),
-                            new KeyValuePair<byte[], int>(m(StationID), 56),
-                            new KeyValuePair<byte[], int>(m(RequestID), 60)
+                            new KeyValuePair<byte[], int>(ToNetworkOrder(StationID), 56),
+                            new KeyValuePair<byte[], int>(ToNetworkOrder(RequestID), 60)
                         };
 
                         foreach (KeyValuePair<byte[], int> kvp in ar)
@@ -180,7 +180,7 @@ namespace com.bratanix
                     theLen -= i;
                     aux = new byte[i];
                     Array.Copy(outBuf, 0, aux, 0, i);
-                    amAl.AddRange(aux);
+                    answer.AddRange(aux);
                 }
                 s.FullClose();
 
@@ -196,30 +196,30 @@ namespace com.bratanix
             }
             if (Model5)
             {
-                int i = amAl.IndexOf((byte)';');
+                int i = answer.IndexOf((byte)';');
                 if (i < 0)
                 {
                     return 100069;
                 }
-                byte[] ab = (byte[])amAl.ToArray(typeof(byte));
+                byte[] ab = (byte[])answer.ToArray(typeof(byte));
                 sigBufBytes = new byte[i];
                 Array.Copy(ab, sigBufBytes, i);
                 sigBufStr = GRK.GetString(sigBufBytes);
-                outBufBytes = new byte[amAl.Count - i - 1];
-                Array.Copy(ab, i + 1, outBufBytes, 0, amAl.Count - i - 1);
+                outBufBytes = new byte[answer.Count - i - 1];
+                Array.Copy(ab, i + 1, outBufBytes, 0, answer.Count - i - 1);
                 outBufStr = GRK.GetString(outBufBytes);
             }
             else
             {
-                this.outBufBytes = (byte[])amAl.ToArray(typeof(byte));
+                this.outBufBytes = (byte[])answer.ToArray(typeof(byte));
                 this.outBufStr = GRK.GetString(this.outBufBytes);
             }
             return 0;
         }
 
-        internal static byte[] m(int b0)
+        internal static byte[] ToNetworkOrder(int value)
         {
-            return BitConverter.GetBytes(IPAddress.HostToNetworkOrder(b0));
+            return BitConverter.GetBytes(IPAddress.HostToNetworkOrder(value));
         }
     }
 }
