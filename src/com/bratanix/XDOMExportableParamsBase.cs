@@ -47,9 +47,9 @@ namespace com.bratanix
        protected override void SaveValueXml(string valname, object o)
        {
 
-           IEnumerable<XElement> xxx = xroot.Elements(valname);
+           IEnumerable<XElement> elements = xroot.Elements(valname);
 
-           foreach (XElement xe in xxx)
+           foreach (XElement xe in elements)
            {
                xe.Remove();
            }
@@ -57,8 +57,7 @@ namespace com.bratanix
           
            if (o != null)
            {
-               XElement val = new XElement(valname, o.ToString());
-               xroot.Add(val);
+               xroot.Add(new XElement(valname, o.ToString()));
            }
 
        }
@@ -67,11 +66,11 @@ namespace com.bratanix
        protected override string LoadStringXml(string val_name, object def)
        {
 
-           IEnumerable<XElement> xxx = xroot.Elements(val_name);
+           IEnumerable<XElement> elements = xroot.Elements(val_name);
            string result = null;
            StringBuilder sb = new StringBuilder();
 
-           foreach (XNode n in xxx.LastOrDefault()?.Nodes() ?? Enumerable.Empty<XNode>())
+           foreach (XNode n in elements.LastOrDefault()?.Nodes() ?? Enumerable.Empty<XNode>())
            {
                if (n.NodeType == System.Xml.XmlNodeType.Text)
                    sb.Append(((XText)n).Value);
@@ -85,7 +84,7 @@ namespace com.bratanix
            else if (def == null)
                return null;
            else
-               return (def as string) ?? def.ToString();
+               return def.ToString();
         
        }
 
