@@ -299,10 +299,7 @@ namespace CalteRel
         private static int LoadPdf(PDFLibrary lib, string file)
         {
             if (lib.LoadFromFile(file, null) != 0)
-            {
-                int id = lib.SelectedDocument();
-                return id;
-            }
+                return lib.SelectedDocument();
             else
                 return 0;
         }
@@ -329,14 +326,14 @@ namespace CalteRel
         {
             int bufsize = 64;
             int rc;
-            byte[] p1 = null;
+            byte[] reply = null;
             string filename = null;
             data = null;
             try
             {
                 filename = Path.GetFileName(s);
                 Log.InfMsg(string.Format("Πριν την κλήση _maicomm4(...,{0},{1},\"QUERY_SEIRA\",...,{2},2", filename, host, timeout));
-                rc = _maicomm4(0, 0, filename, host, string.Empty, 0, out p1, out bufsize, timeout, 14);
+                rc = _maicomm4(0, 0, filename, host, string.Empty, 0, out reply, out bufsize, timeout, 14);
             }
             catch
             {
@@ -348,11 +345,11 @@ namespace CalteRel
             {
                 try
                 {
-                    string s1 = GRK.GetString(p1, 0, bufsize);
-                    if (s1.Length < 23)
+                    string record = GRK.GetString(reply, 0, bufsize);
+                    if (record.Length < 23)
                         throw new Exception();
 
-                    data = new Data(s1.Substring(0, 11), s1.Substring(11, 4), s1.Substring(15, 2), s1.Substring(17, 6));
+                    data = new Data(record.Substring(0, 11), record.Substring(11, 4), record.Substring(15, 2), record.Substring(17, 6));
                 }
                 catch
                 {
