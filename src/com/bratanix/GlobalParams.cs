@@ -44,6 +44,7 @@ namespace com.bratanix
 		private const string DEFAULT_PDF_STORAGE = @"c:\abpdf\merge";
 		private const int DEF_HRES = 200;				//εξ ορισμού οριζόντια ανάλυση (dpi)
 		private const int DEF_VRES = 200;				//εξ ορισμού κάθετη ανάλυση (dpi)
+		private const int MIN_RES = 100;				//ελάχιστη ανάλυση (dpi)
 		private const int DEF_XMLDELAY = 1000;			//εξ ορισμού καθυστέρηση πολλαπλών κλήσεων (msec)
 		private const int DEF_XMLDAYS = 10;				//εξ ορισμού ημέρες διατήρησης αρχείου XML
 		private const int DEF_CHUNK_SIZE = 2048;		//εξ ορισμού πακέτο αποστολής
@@ -231,7 +232,7 @@ namespace com.bratanix
 		[Category(CTG_SERIAL), DefaultValue(DEF_HRES), DisplayName("Οριζόντια ανάλυση (dpi)")]
 		public int HorzResolution {
 			get => m_hRes;
-			set => m_hRes = value < LOCK_SLEEP_TIME ? LOCK_SLEEP_TIME : value;
+			set => m_hRes = value < MIN_RES ? MIN_RES : value;
 		}
 		private int m_hRes = DEF_HRES;
 
@@ -241,7 +242,7 @@ namespace com.bratanix
 		[Category(CTG_SERIAL), DefaultValue(DEF_VRES), DisplayName("Κάθετη ανάλυση (dpi)")]
 		public int VertResolution {
 			get => m_vRes;
-			set => m_vRes = value < LOCK_SLEEP_TIME ? LOCK_SLEEP_TIME : value;
+			set => m_vRes = value < MIN_RES ? MIN_RES : value;
 		}
 		private int m_vRes = DEF_VRES;
 
