@@ -472,7 +472,7 @@ namespace com.bratanix
 			if (iFunc.IsNullOrWhiteSpace(value))
 				_ntwording = string.Empty;
 			else {
-				string[] proctexts = value.Split(cr, StringSplitOptions.RemoveEmptyEntries);
+				string[] proctexts = value.Split(lf, StringSplitOptions.RemoveEmptyEntries);
 				StringBuilder nowhite = new StringBuilder();
 				foreach (string s in proctexts) {
 					string t = s.Trim();
@@ -490,7 +490,7 @@ namespace com.bratanix
 				_ntwording = nowhite.ToString().Trim();
 			}
 		}
-		private readonly char[] cr = new char[] { '\n' };
+		private readonly char[] lf = new char[] { '\n' };
 		private readonly List<string> _ntprocwording = new List<string>();
 		/// <summary>
 		/// Preprocessed text - η ανάγνωση μόνο από IEnumerable<string>
