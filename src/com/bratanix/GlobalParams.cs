@@ -469,7 +469,7 @@ namespace com.bratanix
 		{
 			_ntprocwording.Clear();
 			//ταυτόχρονο γέμισμα του _ntprocwording
-			if (iFunc.IsNullOrWhiteSpace(value))
+			if (string.IsNullOrWhiteSpace(value))
 				_ntwording = string.Empty;
 			else {
 				string[] proctexts = value.Split(lf, StringSplitOptions.RemoveEmptyEntries);
